@@ -838,5 +838,7 @@ public enum PlayState
     Playing,
     Pause,
     Win,
-    Lost
+    Lost,
+    WaitPlay,
+    PlayingNoFall
 }
