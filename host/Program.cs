@@ -46,9 +46,7 @@ public static class Program
                     Wait(Number(words[1]));
                     break;
                 case "tap":
-                    GObject target = Find(words[1]);
-                    Stage.inst.TouchBegin(target, Centre(target), 0);
-                    Stage.inst.TouchEnd(0);
+                    Tap(Find(words[1]));
                     break;
                 case "drag":
                     Drag(Find(words[1]), new Vector2(Number(words[2]), Number(words[3])));
@@ -83,7 +81,9 @@ public static class Program
     /// The first part of a path is looked for among the visible objects, from the topmost window down;
     /// each further part is a child's name or index.
     /// </summary>
-    public static GObject Find(string path)
+    public static GObject Find(string path) => FindOrNull(path) ?? throw new ArgumentException("nothing visible at " + path);
+
+    public static GObject FindOrNull(string path)
     {
         string[] parts = path.Split('/');
         GObject found = GRoot.inst.children.AsEnumerable().Reverse().Select(w => Search(w, parts[0])).FirstOrDefault(o => o != null);
@@ -94,7 +94,7 @@ public static class Program
                 : int.TryParse(part, out int index) ? (index < com.numChildren ? com.GetChildAt(index) : null)
                 : com.GetChild(part);
         }
-        return found ?? throw new ArgumentException("nothing visible at " + path);
+        return found;
     }
 
     static GObject Search(GObject obj, string name)
@@ -102,6 +102,12 @@ public static class Program
         if (!obj.visible) return null;
         if (obj.name == name) return obj;
         return (obj as GComponent)?.children.Select(c => Search(c, name)).FirstOrDefault(o => o != null);
+    }
+
+    public static void Tap(GObject target)
+    {
+        Stage.inst.TouchBegin(target, Centre(target), 0);
+        Stage.inst.TouchEnd(0);
     }
 
     static Vector2 Centre(GObject obj) => obj.TransformPoint(obj.size / 2, GRoot.inst);

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using FairyGUI;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test begins from a clean engine, stage and PlayerPrefs file, with printed lines captured.</summary>
+public abstract class GameTest : IDisposable
+{
+    static readonly string prefsFile = Path.Combine(Path.GetTempPath(), "saolei-tests-playerprefs.json");
+    readonly TextWriter console = Console.Out;
+    readonly StringWriter printed = new StringWriter();
+
+    protected GameTest()
+    {
+        Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", prefsFile);
+        Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
+        Environment.SetEnvironmentVariable("UNITY_BUNDLE_IDENTIFIER", null);
+        File.Delete(prefsFile);
+        EngineLoop.Reset();
+        Console.SetOut(printed);
+    }
+
+    public void Dispose() => Console.SetOut(console);
+
+    protected string Printed => printed.ToString();
+
+    /// <summary>Scene "GameStart" as the start builds it, past the logo; records are "saolei1_Level" = score.</summary>
+    protected static void Start(bool firstStart = false, params (string level, int score)[] records)
+    {
+        if (!firstStart) PlayerPrefs.SetInt("firstenter", 1);
+        foreach (var record in records) PlayerPrefs.SetString("saolei1_" + record.level, ":" + record.score);
+        Program.Boot();
+        Program.Wait(2.5f);
+    }
+
+    protected static void Do(params string[] commands)
+    {
+        foreach (string command in commands) Program.Run(command);
+    }
+
+    protected static GObject Find(string path) => Program.Find(path);
+
+    protected static bool Shown(string path) => Program.FindOrNull(path) != null;
+
+    protected static int Page(string path) => Find(path).asCom.GetController("c1").selectedIndex;
+
+    protected static GObject[] Cells(string board = "gameContainer/0") => Find(board).asCom.children.ToArray();
+
+    protected static Element Of(GObject cell) => (Element)cell.data;
+
+    /// <summary>A classic game of the level, laid out.</summary>
+    protected static GObject[] Play(string button)
+    {
+        Do("tap " + button);
+        Program.Wait(0.5f);
+        return Cells();
+    }
+
+    protected static string Url(GObject cell) => cell.asCom.GetChild("icon").asLoader.url;
+
+    protected static GObject Mine(GObject[] cells) => cells.First(c => Of(c).IsMine);
+}
