@@ -60,6 +60,25 @@ public abstract class GameTest : IDisposable
         return Cells();
     }
 
+    /// <summary>Opens every safe cell of a Simple game, the first a second before the rest.</summary>
+    protected static GObject[] WinSimple()
+    {
+        GObject[] cells = Play("btnSimple");
+        GObject[] safe = cells.Where(c => !Of(c).IsMine).ToArray();
+        Program.Tap(safe[0]);
+        Program.Wait(1.1f);
+        foreach (GObject cell in safe) Program.Tap(cell);
+        Program.Wait(5);
+        return cells;
+    }
+
+    /// <summary>A finger held on the rage board, dragged down until the boards fall nine times faster.</summary>
+    protected static void SpeedUp()
+    {
+        Stage.inst.TouchBegin(Find("rageContainer"), new Vector2(500, 500), 5);
+        for (int i = 1; i <= 10; i++) Stage.inst.TouchMove(new Vector2(500, 500 + 40 * i), 5);
+    }
+
     protected static string Url(GObject cell) => cell.asCom.GetChild("icon").asLoader.url;
 
     protected static GObject Mine(GObject[] cells) => cells.First(c => Of(c).IsMine);

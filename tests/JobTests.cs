@@ -132,13 +132,7 @@ public class JobTests : GameTest
     public void ClassicWinShowsTheMinesAndKeepsTheRecord()
     {
         Start();
-        GObject[] cells = Play("btnSimple");
-        GObject[] safe = cells.Where(c => !Of(c).IsMine).ToArray();
-        Program.Tap(safe[0]);
-        Program.Wait(1.1f);
-        foreach (GObject cell in safe) Program.Tap(cell);
-        Assert.Equal("0", Find("mineLeft").text);
-        Program.Wait(5);
+        GObject[] cells = WinSimple();
 
         Assert.All(cells.Where(c => Of(c).IsMine), c => Assert.Equal(Element.DisplayedMineURL, Url(c)));
         Assert.Equal(1, Page("经典成功窗口"));
@@ -241,14 +235,14 @@ public class JobTests : GameTest
         float y = board.y;
         Program.Wait(1);
         float normal = board.y - y;
-        Stage.inst.TouchBegin(board, new Vector2(500, 500), 0);
-        for (int i = 1; i <= 10; i++) Stage.inst.TouchMove(new Vector2(500, 500 + 40 * i), 0);
+        SpeedUp();
         y = board.y;
         Program.Wait(1);
         Assert.True(board.y - y > 5 * normal);
 
         Program.Wait(60);
         Assert.True(Shown("狂奔看广告窗口"));
+        Stage.inst.TouchEnd(5);
         Do("tap btnClose");
         Assert.True(Shown("狂奔失败窗口"));
         int score = int.Parse(Find("狂奔失败窗口/txtScore").text);
@@ -300,5 +294,130 @@ public class JobTests : GameTest
         Assert.Equal("Your score: 42", Find("提示窗口/title").text);
         Do("tap 提示窗口/n4");
         Assert.False(Shown("提示窗口"));
+    }
+}
+
+/// <summary>Jobs 16 to 20: the helpers, SoundManager, DragGestur and the analytics calls.</summary>
+public class HelperJobTests : GameTest
+{
+    [Fact]
+    public void GuidesMaskTheTargetAndPointAtIt()
+    {
+        Start();
+        UIPackage.AddPackage("UI/主界面");
+        GObject help = Find("btnHelp");
+        bool clicked = false;
+        Tools.CreateFingerAndClickMask(help, () => clicked = true);
+        GComponent guider = Find("guildfinger").asCom;
+        Assert.Equal(new Vector2(90, 1600), guider.GetChild("window").xy);
+        Assert.Equal(new Vector2(150, 150), guider.GetChild("window").size);
+        Assert.Equal(new Vector2(115, 1615), guider.GetChild("fingerslide").xy);
+        Program.Tap(help);
+        Assert.True(clicked);
+        Assert.True(guider.isDisposed);
+
+        Assert.Equal(new Vector2(90, 1600), Tools.CreateMask(help).GetChild("window").xy);
+        Tools.CreateFinger(Find("btnSound"));
+        GObject finger = GRoot.inst.GetChildAt(GRoot.inst.numChildren - 1);
+        Assert.Equal(new Vector2(875, 1615), finger.xy);
+        Do("tap guildfinger");
+        Assert.Null(finger.parent);
+    }
+
+    [Fact]
+    public void FullScreenFollowsTheRootAndScoresAreSentSignedIn()
+    {
+        GComponent window = new GComponent();
+        Tools.SetComponentFullScreen(window);
+        Assert.Equal(new Vector2(1080, 1920), window.size);
+        GRoot.inst.SetContentScaleFactor(720, 1280);
+        Assert.Equal(new Vector2(720, 1280), window.size);
+
+        Tools.SendScore(99, "board");
+        Tools.SendScore(98, "board");
+        Assert.Equal("leaderboard: signed in\nleaderboard: board 99\nleaderboard: board 98\n", Printed.Replace("\r", ""));
+    }
+
+    [Fact]
+    public void SoundManagerPlaysMusicAndOneShotsAsItsSettingsSay()
+    {
+        SoundManager.Init();
+        Assert.Equal(1, PlayerPrefs.GetInt("music"));
+        Assert.True(SoundManager.SoundEnable);
+        SoundManager.PlayBackGroundMusic("Sound/grid");
+        GameObject music = GameObject.FindGameObjectsWithTag("Sound").Single();
+        SoundManager.PlaySound(Resources.Load<AudioClip>("Sound/boom"), false);
+        Assert.Single(GameObject.FindGameObjectsWithTag("sound"));
+        Program.Wait(0.25f);
+        Assert.Empty(GameObject.FindGameObjectsWithTag("sound"));
+        Assert.Equal("audio: grid\naudio: boom\n", Printed.Replace("\r", ""));
+
+        SoundManager.StopBackGroundMusic();
+        Program.Wait(0.25f);
+        Assert.Null(music.GetComponent<AudioSource>().clip);
+        SoundManager.MusicEnable = false;
+        Assert.False(music);
+        SoundManager.PlayBackGroundMusic("Sound/grid");
+        Assert.Empty(GameObject.FindGameObjectsWithTag("Sound"));
+        SoundManager.MusicEnable = true;
+        SoundManager.PlayBackGroundMusic("Sound/grid");
+        Assert.True(GameObject.FindGameObjectsWithTag("Sound").Single());
+
+        SoundManager.SoundEnable = false;
+        SoundManager.PlaySound(Resources.Load<AudioClip>("Sound/boom"), false);
+        Assert.Empty(GameObject.FindGameObjectsWithTag("sound"));
+        Stage.inst.EnableSound();
+        SoundManager.Init();
+        Assert.False(Stage.inst.soundEnabled);
+    }
+
+    [Theory]
+    [InlineData(10, 10, "horizontal")]
+    [InlineData(-12, 3, "horizontal")]
+    [InlineData(3, 12, "vertical")]
+    [InlineData(9, 9, "")]
+    public void DragGesturReportsTheDirectionADragStartsIn(float dx, float dy, string direction)
+    {
+        GComponent host = new GComponent();
+        DragGestur gesture = new DragGestur(host);
+        string reported = "";
+        gesture.OnHorizontalDragStart.Add(() => reported += "horizontal");
+        gesture.OnVerticalDragStart.Add(() => reported += "vertical");
+        Stage.inst.TouchBegin(host, new Vector2(100, 100), 0);
+        Stage.inst.TouchMove(new Vector2(100 + dx, 100 + dy), 0);
+        Stage.inst.TouchMove(new Vector2(100, 100), 0);
+        Assert.Equal(direction, reported);
+    }
+
+    [Fact]
+    public void DragGesturIgnoresASecondFingerAndStopsWhenDisposed()
+    {
+        GComponent host = new GComponent();
+        DragGestur gesture = new DragGestur(host);
+        int reported = 0;
+        gesture.OnHorizontalDragStart.Add(() => reported++);
+        Stage.inst.TouchBegin(host, new Vector2(100, 100), 0);
+        Stage.inst.TouchBegin(host, new Vector2(300, 100), 1);
+        Stage.inst.TouchMove(new Vector2(150, 100), 0);
+        Stage.inst.TouchEnd(1);
+        Stage.inst.TouchMove(new Vector2(200, 100), 0);
+        Assert.Equal(0, reported);
+
+        gesture.Dispose();
+        Stage.inst.TouchEnd(0);
+        Stage.inst.TouchBegin(host, new Vector2(100, 100), 0);
+        Stage.inst.TouchMove(new Vector2(150, 100), 0);
+        Assert.Equal(0, reported);
+    }
+
+    [Fact]
+    public void AnalyticsCallsReachTalkingData()
+    {
+        Admanager.LogEvent("share", new System.Collections.Generic.Dictionary<string, object> { ["level"] = "Simple" });
+        Admanager.StartLevel("Simple");
+        Admanager.FinishLevel("Simple");
+        Admanager.FailLevel("Middle", "mine");
+        Assert.Equal("analytics: event share level=Simple\nanalytics: mission begun Simple\nanalytics: mission completed Simple\n"
+            + "analytics: mission failed Middle mine\n", Printed.Replace("\r", ""));
     }
 }
