@@ -66,7 +66,7 @@ public static class Program
                     break;
             }
         }
-        catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException)
+        catch (Exception e)
         {
             Console.WriteLine("error: " + e.Message);
         }

@@ -132,7 +132,7 @@ namespace FairyGUI
 
         public object data { get; set; }
 
-        public virtual string text { get; set; } = string.Empty;
+        public string text { get; set; } = string.Empty;
 
         public float alpha { get; set; } = 1;
 
@@ -339,7 +339,7 @@ namespace FairyGUI
     {
         public static GRoot inst { get; internal set; } = new GRoot();
 
-        GRoot()
+        internal GRoot()
         {
             SetSize(1080, 1920);
         }
@@ -522,7 +522,7 @@ namespace FairyGUI
         internal static void Reset()
         {
             inst = new Stage();
-            GRoot.inst = (GRoot)Activator.CreateInstance(typeof(GRoot), true);
+            GRoot.inst = new GRoot();
             UIPackage.Reset();
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using FairyGUI;
@@ -31,6 +32,7 @@ public abstract class GameTest : IDisposable
     /// <summary>Scene "GameStart" as the start builds it, past the logo; records are "saolei1_Level" = score.</summary>
     protected static void Start(bool firstStart = false, params (string level, int score)[] records)
     {
+        CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
         if (!firstStart) PlayerPrefs.SetInt("firstenter", 1);
         foreach (var record in records) PlayerPrefs.SetString("saolei1_" + record.level, ":" + record.score);
         Program.Boot();

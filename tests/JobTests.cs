@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using FairyGUI;
 using UnityEngine;
@@ -74,7 +73,6 @@ public class JobTests : GameTest
     [Fact]
     public void LanguageSwitchReloadsTheSceneWithTheOtherTexts()
     {
-        CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
         Start();
         Assert.Equal("Simple", Find("btnSimple").text);
         Assert.Equal(0, Page("btnLan"));
