@@ -16,6 +16,7 @@ public class Admanager : MonoBehaviour
     private Admob ad = null;
 
     private Action<bool> _viewOkCallBack;
+    bool _rewarded;
     string _channelID = string.Empty;
     public static void Initialize()
     {
@@ -95,9 +96,13 @@ public class Admanager : MonoBehaviour
 
     void OnRewardedVideoEvent(string eventName, string msg)
     {
+        if (eventName == AdmobEvent.onRewarded)
+        {
+            _rewarded = true;
+        }
         if (eventName == AdmobEvent.onAdClosed && _viewOkCallBack != null)
         {
-            _viewOkCallBack(true);
+            _viewOkCallBack(_rewarded);
         }
         Debug.Log("handler onRewardedVideoEvent---" + eventName + "   " + msg);
     }
@@ -121,6 +126,7 @@ public class Admanager : MonoBehaviour
     {
         if (ad.isRewardedVideoReady())
         {
+            _rewarded = false;
             ad.showRewardedVideo();
             _viewOkCallBack = callBack;
         }

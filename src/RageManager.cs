@@ -620,7 +620,7 @@ public class RageManager : MonoBehaviour {
             {
                 tempRow = - 1;
             }
-            if (tempRow == -1 && _container2.y < _container1.y) {
+            else if (tempRow == -1 && _container2.y < _container1.y) {
                 tempRow = 2 * _row - 1;
             }
             FFuncover(tempRow, collum + 1, visitFlag);

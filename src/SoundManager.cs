@@ -133,6 +133,7 @@ public class SoundManager
             else
             {
                 AudioSource s = _loopSource.GetComponent<AudioSource>();
+                s.DOKill();
                 Play(clip, loop, volume, s);
             }
         }
@@ -176,8 +177,8 @@ public class SoundManager
         if (_loopSource)
         {
             AudioSource audioS = _loopSource.GetComponent<AudioSource>();
-            // The source is kept for reuse. Play resets volume, so the fade to 0 does not carry
-            // into the next track.
+            // The source is kept for reuse. PlaySound kills this fade before it plays the next track
+            // on it, so the fade does not carry into that track.
             audioS.DOFade(0, 0.2f).OnComplete(delegate ()
             {
                 audioS.clip = null;

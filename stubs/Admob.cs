@@ -1,6 +1,6 @@
 // Stand-in for the AdMob plug-in (namespace admob), an ad service that can't be had here. It prints what
 // it is asked to do. A load makes one ad of that kind ready; showing it uses it up and reports the ad
-// closed through the handler on the next frame.
+// closed through the handler on the next frame, a rewarded video being watched to its end first.
 using System;
 using UnityEngine;
 
@@ -11,6 +11,7 @@ namespace admob
     public static class AdmobEvent
     {
         public const string onAdClosed = "onAdClosed";
+        public const string onRewarded = "onRewarded";
     }
 
     public sealed class AdSize
@@ -72,7 +73,7 @@ namespace admob
         public void showRewardedVideo()
         {
             rewardedVideoReady = false;
-            Show("rewarded video", () => rewardedVideoEventHandler);
+            Show("rewarded video", () => rewardedVideoEventHandler, true);
         }
 
         public void showBannerRelative(AdSize size, int position, int marginY, string instanceName) =>
@@ -80,11 +81,12 @@ namespace admob
 
         public void removeAllBanner() => Console.WriteLine("ad: banners removed");
 
-        static void Show(string kind, Func<AdmobEventHandler> handler)
+        static void Show(string kind, Func<AdmobEventHandler> handler, bool rewarded = false)
         {
             Console.WriteLine("ad: " + kind + " shown");
             EngineLoop.NextFrame(() =>
             {
+                if (rewarded) handler()?.Invoke(AdmobEvent.onRewarded, kind);
                 Console.WriteLine("ad: " + kind + " closed");
                 handler()?.Invoke(AdmobEvent.onAdClosed, kind);
             });

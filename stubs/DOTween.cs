@@ -1,5 +1,5 @@
 // Stand-in for DOTween (namespace DG.Tweening), which can't be had here: linear tweens of a float that
-// advance with the engine stand-in's frames, with yoyo loops and a completion callback.
+// advance with the engine stand-in's frames, with yoyo loops, a completion callback and a kill by target.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -50,6 +50,7 @@ namespace DG.Tweening
         readonly Action<float> setter;
         readonly float endValue;
         readonly float duration;
+        internal object target;
         float startValue;
         float elapsed = -1;
         int loops = 1;
@@ -97,7 +98,15 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        public static Tweener DOFade(this AudioSource target, float endValue, float duration) =>
-            DOTween.To(() => target.volume, value => target.volume = value, endValue, duration);
+        public static Tweener DOFade(this AudioSource target, float endValue, float duration)
+        {
+            Tweener tweener = DOTween.To(() => target.volume, value => target.volume = value, endValue, duration);
+            tweener.target = target;
+            return tweener;
+        }
+
+        /// <summary>Stops the target's running tweens where they stand, without their OnComplete.</summary>
+        public static int DOKill(this Component target, bool complete = false) =>
+            DOTween.running.RemoveAll(tweener => tweener.target == target);
     }
 }

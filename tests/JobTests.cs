@@ -351,6 +351,11 @@ public class HelperJobTests : GameTest
         Assert.Equal("audio: grid\naudio: boom\n", Printed.Replace("\r", ""));
 
         SoundManager.StopBackGroundMusic();
+        SoundManager.PlayBackGroundMusic("Sound/grid");
+        Program.Wait(0.25f);
+        Assert.Equal(1, music.GetComponent<AudioSource>().volume);
+        Assert.NotNull(music.GetComponent<AudioSource>().clip);
+        SoundManager.StopBackGroundMusic();
         Program.Wait(0.25f);
         Assert.Null(music.GetComponent<AudioSource>().clip);
         SoundManager.MusicEnable = false;
