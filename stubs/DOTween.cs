@@ -106,7 +106,7 @@ namespace DG.Tweening
         }
 
         /// <summary>Stops the target's running tweens where they stand, without their OnComplete.</summary>
-        public static int DOKill(this Component target, bool complete = false) =>
+        public static int DOKill(this Component target) =>
             DOTween.running.RemoveAll(tweener => tweener.target == target);
     }
 }
