@@ -6,7 +6,7 @@ using FairyGUI.Utils;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The rules the jobs rest on.</summary>
+/// <summary>The rules the game rests on.</summary>
 public class RuleTests : GameTest
 {
     static IEnumerable<int> Around(int index, int size) =>

@@ -4,8 +4,8 @@ using FairyGUI;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test a job of DESIGN.md, through scene "GameStart" as the start builds it.</summary>
-public class JobTests : GameTest
+/// <summary>What the game does, each through scene "GameStart" as the start builds it.</summary>
+public class FeatureTests : GameTest
 {
     [Fact]
     public void StartFadesTheLogoBuildsTheMainWindowAndOpensTheHelpOnTheFirstStart()
@@ -295,8 +295,8 @@ public class JobTests : GameTest
     }
 }
 
-/// <summary>Jobs 16 to 20: the helpers, SoundManager, DragGestur and the analytics calls.</summary>
-public class HelperJobTests : GameTest
+/// <summary>The helpers, SoundManager, DragGestur and the analytics calls.</summary>
+public class HelperTests : GameTest
 {
     [Fact]
     public void GuidesMaskTheTargetAndPointAtIt()
