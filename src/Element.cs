@@ -51,30 +51,30 @@ public class Element
             if (value > 0)
             {
                 UI.GetChild("title").text = value.ToString();
-                Color randColor;
+                Color color;
                 switch (value)
                 {
                     case 1:
-                        randColor = ToolSet.ConvertFromHtmlColor("#00ccff");
+                        color = ToolSet.ConvertFromHtmlColor("#00ccff");
                         break;
                     case 2:
-                        randColor = ToolSet.ConvertFromHtmlColor("#00FFCC");
+                        color = ToolSet.ConvertFromHtmlColor("#00FFCC");
                         break;
                     case 3:
-                        randColor = ToolSet.ConvertFromHtmlColor("#ccff00");
+                        color = ToolSet.ConvertFromHtmlColor("#ccff00");
                         break;
                     case 4:
-                        randColor = ToolSet.ConvertFromHtmlColor("#ff9900");
+                        color = ToolSet.ConvertFromHtmlColor("#ff9900");
                         break;
                     case 5:
-                        randColor = ToolSet.ConvertFromHtmlColor("#ff0000");
+                        color = ToolSet.ConvertFromHtmlColor("#ff0000");
                         break;
                     // Counts 1 to 5 each get their own colour, while 6, 7 and 8 share this one.
                     default:
-                        randColor = ToolSet.ConvertFromHtmlColor("#cc00cc");
+                        color = ToolSet.ConvertFromHtmlColor("#cc00cc");
                         break;
                 }
-                UI.GetChild("title").asTextField.color = randColor;
+                UI.GetChild("title").asTextField.color = color;
             }
             else
             {

@@ -51,11 +51,11 @@ public class GameStart : MonoBehaviour {
 
 		//加载初始UI
 		UIPackage.AddPackage("UI/Main");
-		GComponent logon = UIPackage.CreateObject("Main", "logo").asCom;
-		GImage image = logon.GetChild("n1").asImage;
+		GComponent logo = UIPackage.CreateObject("Main", "logo").asCom;
+		GImage image = logo.GetChild("n1").asImage;
 		image.alpha = 0;
-		GRoot.inst.AddChild(logon);
-		Tools.SetComponentFullScreen (logon);
+		GRoot.inst.AddChild(logo);
+		Tools.SetComponentFullScreen (logo);
 
 		float alpha = 0;
 		while(true)
@@ -136,7 +136,7 @@ public class GameStart : MonoBehaviour {
 			yield return 1;
 		}
 
-		logon.Dispose();
+		logo.Dispose();
 		//用户第一次进入清况下自动弹出帮助
 		if(!PlayerPrefs.HasKey("firstenter")){
 			PlayerPrefs.SetInt ("firstenter", 1);

@@ -419,7 +419,7 @@ public class Manager : MonoBehaviour
         {
             e.ShowNum();
             _visitFlag++;
-            FFuncover(e.Row, e.Collum, _visitFlag, false);
+            FloodFillUncover(e.Row, e.Collum, _visitFlag, false);
             var flag = false;
             for (int i = _mines.Count - 1; i >=0; i--)
             {
@@ -619,12 +619,12 @@ public class Manager : MonoBehaviour
 
     }
     /// <summary>
-    /// 指定位置是否越界
+    /// 指定位置是否在界内
     /// </summary>
     /// <param name="row"></param>
     /// <param name="column"></param>
     /// <returns></returns>
-    public bool IsIllegalPos(int row, int column)
+    public bool IsLegalPos(int row, int column)
     {
         if (row >= 0 && column >= 0 && row < _row && column < _column)
         {
@@ -659,9 +659,9 @@ public class Manager : MonoBehaviour
     /// <param name="row"></param>
     /// <param name="collum"></param>
     /// <param name="visitFlag"></param>
-    public void FFuncover(int row, int collum, int visitFlag, bool skipDisplayed = true)
+    public void FloodFillUncover(int row, int collum, int visitFlag, bool skipDisplayed = true)
     {
-        if (IsIllegalPos(row, collum))
+        if (IsLegalPos(row, collum))
         {
             if (skipDisplayed && Elements[row, collum].IsDisplayed)
             {
@@ -686,16 +686,16 @@ public class Manager : MonoBehaviour
             }
 
 
-            FFuncover(row - 1, collum + 1, visitFlag);
-            FFuncover(row, collum + 1, visitFlag);
-            FFuncover(row + 1, collum + 1, visitFlag);
+            FloodFillUncover(row - 1, collum + 1, visitFlag);
+            FloodFillUncover(row, collum + 1, visitFlag);
+            FloodFillUncover(row + 1, collum + 1, visitFlag);
 
-            FFuncover(row - 1, collum, visitFlag);
-            FFuncover(row + 1, collum, visitFlag);
+            FloodFillUncover(row - 1, collum, visitFlag);
+            FloodFillUncover(row + 1, collum, visitFlag);
 
-            FFuncover(row - 1, collum - 1, visitFlag);
-            FFuncover(row, collum - 1, visitFlag);
-            FFuncover(row + 1, collum - 1, visitFlag);
+            FloodFillUncover(row - 1, collum - 1, visitFlag);
+            FloodFillUncover(row, collum - 1, visitFlag);
+            FloodFillUncover(row + 1, collum - 1, visitFlag);
         }
 
     }
@@ -805,7 +805,7 @@ public class Manager : MonoBehaviour
     private bool CheckMineNeighbour(int currentR, int currentC, int mineCheckFlag)
     {
         bool displayed = true;
-        if (IsIllegalPos(currentR, currentC))
+        if (IsLegalPos(currentR, currentC))
         {
             if (Elements[currentR, currentC].MineCheckFlag != mineCheckFlag)
             {

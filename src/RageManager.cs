@@ -169,8 +169,8 @@ public class RageManager : MonoBehaviour {
         _swipGesture.onMove.Add(OnMove);
         _swipGesture.onEnd.Add(OnEnd);
 
-        GObject dealBar = UI.GetChild("deathBar");
-        _deathPos = UI.TransformPoint(dealBar.xy,map).y + _elemntSize / 2;
+        GObject deathBar = UI.GetChild("deathBar");
+        _deathPos = UI.TransformPoint(deathBar.xy,map).y + _elemntSize / 2;
 
 
         _container2 = UIPackage.CreateObject("Main", "container2").asCom;
@@ -473,7 +473,7 @@ public class RageManager : MonoBehaviour {
                 for (int j = 0; j < _collum; j++) {
                     if (_elemnts[_row , j].IsDisplayed) {
                         _visitFlag++;
-                        FFuncover(_row - 1, j, _visitFlag, false);
+                        FloodFillUncover(_row - 1, j, _visitFlag, false);
                         showFlag = true;
                     }
                 }
@@ -489,7 +489,7 @@ public class RageManager : MonoBehaviour {
                     if (_elemnts[0, j].IsDisplayed)
                     {
                         _visitFlag++;
-                        FFuncover(2*_row - 1, j, _visitFlag, false);
+                        FloodFillUncover(2*_row - 1, j, _visitFlag, false);
                         showFlag = true;
                     }
                 }
@@ -564,7 +564,7 @@ public class RageManager : MonoBehaviour {
         }
         element.ShowNum();
         _visitFlag++;
-        FFuncover(element.Row, element.Collum, _visitFlag, false);
+        FloodFillUncover(element.Row, element.Collum, _visitFlag, false);
         if (ShowFlag())
         {
             GameStart.Instance.PlayFlagSound();
@@ -584,16 +584,16 @@ public class RageManager : MonoBehaviour {
         return isShowed;
     }
 
-    bool IsIllegalPos(int row, int collum)
+    bool IsLegalPos(int row, int collum)
     {
         if (row >= 0 && collum >= 0 && row < 2 * _row && collum < _collum)
             return true;
         return false;
     }
 
-    public void FFuncover(int row, int collum, int visitFlag, bool skipDisplayed = true)
+    public void FloodFillUncover(int row, int collum, int visitFlag, bool skipDisplayed = true)
     {
-        if (IsIllegalPos(row, collum))
+        if (IsLegalPos(row, collum))
         {
             if (skipDisplayed && _elemnts[row, collum].IsDisplayed)
             {
@@ -623,13 +623,13 @@ public class RageManager : MonoBehaviour {
             else if (tempRow == -1 && _container2.y < _container1.y) {
                 tempRow = 2 * _row - 1;
             }
-            FFuncover(tempRow, collum + 1, visitFlag);
-            FFuncover(tempRow, collum, visitFlag);
-            FFuncover(tempRow, collum - 1, visitFlag);
+            FloodFillUncover(tempRow, collum + 1, visitFlag);
+            FloodFillUncover(tempRow, collum, visitFlag);
+            FloodFillUncover(tempRow, collum - 1, visitFlag);
 
             tempRow = row;
-            FFuncover(tempRow, collum + 1, visitFlag);
-            FFuncover(tempRow, collum - 1, visitFlag);
+            FloodFillUncover(tempRow, collum + 1, visitFlag);
+            FloodFillUncover(tempRow, collum - 1, visitFlag);
 
             tempRow = row + 1;
             if (tempRow == _row && _container2.y < _container1.y)
@@ -639,9 +639,9 @@ public class RageManager : MonoBehaviour {
             if (tempRow == 2 * _row && _container2.y < _container1.y) {
                 tempRow = 0;
             }
-            FFuncover(tempRow, collum + 1, visitFlag);
-            FFuncover(tempRow, collum, visitFlag);
-            FFuncover(tempRow, collum - 1, visitFlag);           
+            FloodFillUncover(tempRow, collum + 1, visitFlag);
+            FloodFillUncover(tempRow, collum, visitFlag);
+            FloodFillUncover(tempRow, collum - 1, visitFlag);           
 
         }
     }
@@ -735,7 +735,7 @@ public class RageManager : MonoBehaviour {
     bool CheckMineNeighbour(int currentR, int currentC, int mineCheckFlag)
     {
         bool isOk = true;
-        if (IsIllegalPos(currentR, currentC))
+        if (IsLegalPos(currentR, currentC))
         {
             if (_elemnts[currentR, currentC].MineCheckFlag == mineCheckFlag)
             {
