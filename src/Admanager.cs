@@ -12,7 +12,7 @@ public class Admanager : MonoBehaviour
     string _bannerID = "YOUR_ADMOB_BANNER_UNIT_ID";
     string _interstitialID = "YOUR_ADMOB_INTERSTITIAL_UNIT_ID";
     string _rewardedVideoID = "YOUR_ADMOB_REWARDED_VIDEO_UNIT_ID";
-    string _takingDataID = "YOUR_TALKINGDATA_APP_ID";
+    string _talkingDataID = "YOUR_TALKINGDATA_APP_ID";
     private Admob ad = null;
 
     private Action<bool> _viewOkCallBack;
@@ -172,14 +172,14 @@ public class Admanager : MonoBehaviour
         }
     }
 
-    public void HideBannerAD(int id)
+    public void HideBannerAd(int id)
     {
         ad.removeAllBanner();
     }
 
     public void StartSession()
     {
-        TalkingDataGA.OnStart(_takingDataID, _channelID);
+        TalkingDataGA.OnStart(_talkingDataID, _channelID);
 
     }
 

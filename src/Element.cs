@@ -11,7 +11,7 @@ public class Element
 
     public static string CoverURL = "ui://tuv2m37xza40ti";
     public static string GroundURL = "ui://tuv2m37xza40th";
-    public static string SaftWithFlagURL = "ui://tuv2m37xza40tg";
+    public static string SafeWithFlagURL = "ui://tuv2m37xza40tg";
     public static string DisplayedMineURL = "ui://tuv2m37xza40tf";
     public static string ExplosionURL = "ui://tuv2m37xza40te";
 
@@ -85,7 +85,7 @@ public class Element
 
     public int Row { get; set; }
 
-    public int Collum { get; set; }
+    public int Column { get; set; }
 
     public void Reset()
     {
@@ -142,7 +142,7 @@ public class Element
         switch (state)
         {
             case MineState.SafeWithFlag:
-                UI.GetChild("icon").asLoader.url = SaftWithFlagURL;
+                UI.GetChild("icon").asLoader.url = SafeWithFlagURL;
                 break;
             case MineState.Explosion:
                 UI.GetChild("icon").asLoader.url = ExplosionURL;

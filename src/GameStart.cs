@@ -152,7 +152,7 @@ public class GameStart : MonoBehaviour {
 		string key = RecordPrefix + GameType.Simple;
 		Player player = RankOfPlayers[key];
 		if (player.Score > 0) {
-			_window.GetChild ("btnSimple").asCom.GetChild ("txtTime").text = Tools.FormartPercentSeconds(player.Score);
+			_window.GetChild ("btnSimple").asCom.GetChild ("txtTime").text = Tools.FormatPercentSeconds(player.Score);
 			_window.GetChild ("btnMiddle").asCom.GetChild ("imageLock").visible = false;
 		}else{
 			_window.GetChild ("btnSimple").asCom.GetChild ("txtTime").text = string.Empty;
@@ -160,7 +160,7 @@ public class GameStart : MonoBehaviour {
         
         player = RankOfPlayers[RecordPrefix + GameType.Middle];
 		if (player.Score > 0) {
-			_window.GetChild ("btnMiddle").asCom.GetChild ("txtTime").text = Tools.FormartPercentSeconds(player.Score);
+			_window.GetChild ("btnMiddle").asCom.GetChild ("txtTime").text = Tools.FormatPercentSeconds(player.Score);
 			_window.GetChild ("btnHard").asCom.GetChild ("imageLock").visible = false;
 		}else{
 			_window.GetChild ("btnMiddle").asCom.GetChild ("txtTime").text = string.Empty;
@@ -168,7 +168,7 @@ public class GameStart : MonoBehaviour {
 
 		player = RankOfPlayers[RecordPrefix + GameType.Hard];
 		if (player.Score > 0) {
-			_window.GetChild ("btnHard").asCom.GetChild ("txtTime").text = Tools.FormartPercentSeconds(player.Score);
+			_window.GetChild ("btnHard").asCom.GetChild ("txtTime").text = Tools.FormatPercentSeconds(player.Score);
 			_window.GetChild ("btnNightMare").asCom.GetChild ("imageLock").visible = false;
 		}else{
 			_window.GetChild ("btnHard").asCom.GetChild ("txtTime").text = string.Empty;
@@ -176,7 +176,7 @@ public class GameStart : MonoBehaviour {
 
 		player = RankOfPlayers[RecordPrefix + GameType.NightMare];
 		if (player.Score > 0) {
-			_window.GetChild ("btnNightMare").asCom.GetChild ("txtTime").text = Tools.FormartPercentSeconds(player.Score);
+			_window.GetChild ("btnNightMare").asCom.GetChild ("txtTime").text = Tools.FormatPercentSeconds(player.Score);
 		}else{
 			_window.GetChild ("btnNightMare").asCom.GetChild ("txtTime").text = string.Empty;
 		}	

@@ -28,7 +28,7 @@ public class Manager : MonoBehaviour
     private GameType _gameType = GameType.Simple;
     private float _safeClickTime = -1f;
     private bool _isFirst = true;
-    int LeftMinerNum
+    int LeftMineNum
     {
         get { return this._leftMineNum; }
         set
@@ -48,11 +48,11 @@ public class Manager : MonoBehaviour
         set
         {
             _timeUsed = value;
-            _txtTimeUsed.text = Tools.FormartSeconds((int)_timeUsed);
+            _txtTimeUsed.text = Tools.FormatSeconds((int)_timeUsed);
         }
     }
     private float _timeUsed;
-    private Vector2 _origionGameContainerPos = Vector2.zero;
+    private Vector2 _originGameContainerPos = Vector2.zero;
     private string  _classTipKey="classtip";
     private GObject _txtTip;
     public GameType GameType
@@ -72,7 +72,7 @@ public class Manager : MonoBehaviour
     public void GameRestart()
     {
         _playState = PlayState.NotStart;
-        this.LeftMinerNum = _totalMineNum;
+        this.LeftMineNum = _totalMineNum;
         _mines.Clear();
         _isFirst = true;
         this.TimeUsed = 0;
@@ -88,7 +88,7 @@ public class Manager : MonoBehaviour
         SetMines();
 
         GComponent gameContainer = UI.GetChild("gameContainer").asCom;
-        gameContainer.xy = _origionGameContainerPos;
+        gameContainer.xy = _originGameContainerPos;
         GComponent elementMap = gameContainer.GetChildAt(0).asCom;
         if (elementMap.width <= gameContainer.width && elementMap.height <= gameContainer.height)
         {
@@ -127,7 +127,7 @@ public class Manager : MonoBehaviour
     private void LayoutElements()
     {
         GComponent gameContainer = UI.GetChild("gameContainer").asCom;
-        _origionGameContainerPos = gameContainer.position;
+        _originGameContainerPos = gameContainer.position;
         GComponent MineGame = gameContainer.GetChildAt(0).asCom;
         MineGame.width = _column * _elementSize;
         MineGame.height = _row * _elementSize;
@@ -142,8 +142,8 @@ public class Manager : MonoBehaviour
             _scale = Mathf.Min(gameContainer.width / MineGame.width, gameContainer.height / MineGame.height);
             MineGame.xy = new Vector2(0, 0);
             MineGame.scale = new Vector2(_scale, _scale);
-            _pinckGesture = new PinchGesture(MineGame);
-            _pinckGesture.onAction.Add(OnPinck);
+            _pinchGesture = new PinchGesture(MineGame);
+            _pinchGesture.onAction.Add(OnPinch);
             MineGame.onTouchBegin.Add(TouchBegin);
 
             ResetGameContainerPos(MineGame, _scale);
@@ -189,7 +189,7 @@ public class Manager : MonoBehaviour
 
     private void BtnPauseClick(EventContext context)
     {
-        Admanager.Instance.HideBannerAD(ADType.Home);//首页
+        Admanager.Instance.HideBannerAd(ADType.Home);//首页
         Admanager.Instance.ShowBannerAd(ADType.Game); //游戏
         this._playState = PlayState.Pause;
         ShowPauseWindow();
@@ -208,7 +208,7 @@ public class Manager : MonoBehaviour
         GObject btnGo = pauseWindow.GetChild("btnGo");
         btnHome.onClick.Add(()=>
         {
-            Admanager.Instance.HideBannerAD(ADType.Game);
+            Admanager.Instance.HideBannerAd(ADType.Game);
             GRoot.inst.RemoveChildren(0, GRoot.inst.numChildren - 1, true);
             GameStart.Instance.ShowHome();
         });
@@ -216,7 +216,7 @@ public class Manager : MonoBehaviour
         {
             pauseWindow.Dispose();
             _playState = PlayState.Playing;
-            Admanager.Instance.HideBannerAD(ADType.Game);
+            Admanager.Instance.HideBannerAd(ADType.Game);
             Admanager.Instance.ShowBannerAd(ADType.Home);
         });
         GRoot.inst.AddChild(pauseWindow);
@@ -240,7 +240,7 @@ public class Manager : MonoBehaviour
     }
     private Element[,] Elements;
     private int _visitFlag = 0;//每个元素标记ID,防止递归调用出现死循环
-    private PinchGesture _pinckGesture;
+    private PinchGesture _pinchGesture;
     private Vector2 _percent;
     [SerializeField]
     private int _elementSize = 110;
@@ -249,14 +249,14 @@ public class Manager : MonoBehaviour
     /// 镜头放大和缩小
     /// </summary>
     /// <param name="context"></param>
-    private void OnPinck(EventContext context)
+    private void OnPinch(EventContext context)
     {
         if (_txtTip.visible)
         {
             _txtTip.visible = false;
             PlayerPrefs.SetString(_classTipKey, "ok");
         }
-        GComponent element = _pinckGesture.host.asCom;
+        GComponent element = _pinchGesture.host.asCom;
         element.parent.scrollPane.CancelDragging();
 
         if (Stage.inst.touchCount == 2)
@@ -271,7 +271,7 @@ public class Manager : MonoBehaviour
             Vector2 center = (touchA + touchB) / 2;
 
 
-            float scale = element.scale.x * _pinckGesture.scale;
+            float scale = element.scale.x * _pinchGesture.scale;
             //控制scale
             scale = Mathf.Clamp(scale, _scale, 1.5f);
             element.scale = new Vector2(scale,scale);
@@ -291,19 +291,19 @@ public class Manager : MonoBehaviour
     {
         if (elementContainer.size.x * scale < elementContainer.parent.width)
         {
-            elementContainer.parent.x = _origionGameContainerPos.x + (elementContainer.parent.width - elementContainer.width * scale) / 2;
+            elementContainer.parent.x = _originGameContainerPos.x + (elementContainer.parent.width - elementContainer.width * scale) / 2;
         }
         else
         {
-            elementContainer.parent.x = _origionGameContainerPos.x;
+            elementContainer.parent.x = _originGameContainerPos.x;
         }
         if (elementContainer.size.x * scale < elementContainer.parent.height)
         {
-            elementContainer.parent.y = _origionGameContainerPos.y + (elementContainer.parent.height - elementContainer.height * scale) / 2;
+            elementContainer.parent.y = _originGameContainerPos.y + (elementContainer.parent.height - elementContainer.height * scale) / 2;
         }
         else
         {
-            elementContainer.parent.y = _origionGameContainerPos.y;
+            elementContainer.parent.y = _originGameContainerPos.y;
         }
     }
 
@@ -318,7 +318,7 @@ public class Manager : MonoBehaviour
             {
                 Elements[i, j] = new Element();
                 Elements[i, j].Row = i;
-                Elements[i, j].Collum = j;
+                Elements[i, j].Column = j;
                 CreateUI(i, j);
             }
         }
@@ -419,11 +419,11 @@ public class Manager : MonoBehaviour
         {
             e.ShowNum();
             _visitFlag++;
-            FloodFillUncover(e.Row, e.Collum, _visitFlag, false);
+            FloodFillUncover(e.Row, e.Column, _visitFlag, false);
             var flag = false;
             for (int i = _mines.Count - 1; i >=0; i--)
             {
-                if (DisplayMine(_mines[i].Row,_mines[i].Collum))
+                if (DisplayMine(_mines[i].Row,_mines[i].Column))
                 {
                     _mines.RemoveAt(i);
                     flag = true;
@@ -462,13 +462,13 @@ public class Manager : MonoBehaviour
                 }
                 else
                 {
-                    GComponent noAdWindo = UIPackage.CreateObject("Main", "无法加载广告窗口").asCom;
-                    Tools.SetComponentFullScreen(noAdWindo);
+                    GComponent noAdWindow = UIPackage.CreateObject("Main", "无法加载广告窗口").asCom;
+                    Tools.SetComponentFullScreen(noAdWindow);
                     adWindow.Dispose();
-                    GRoot.inst.AddChild(noAdWindo);
-                    noAdWindo.GetChild("btnOk").onClick.Add((() =>
+                    GRoot.inst.AddChild(noAdWindow);
+                    noAdWindow.GetChild("btnOk").onClick.Add((() =>
                    {
-                       noAdWindo.Dispose();
+                       noAdWindow.Dispose();
                        ShowLostWindows();
                    }));
                 }
@@ -554,8 +554,8 @@ public class Manager : MonoBehaviour
 
         });
         Player player = GameStart.Instance.RankOfPlayers[GameStart.RecordPrefix + this.GameType];
-        winWindow.GetChild("n4").text = Tools.FormartPercentSeconds((int)(TimeUsed*100));
-        winWindow.GetChild("n5").text = Tools.FormartPercentSeconds(player.Score);
+        winWindow.GetChild("n4").text = Tools.FormatPercentSeconds((int)(TimeUsed*100));
+        winWindow.GetChild("n5").text = Tools.FormatPercentSeconds(player.Score);
         if (player.Score == 0|| player.Score> ((int)(TimeUsed * 100)))
         {
             GRoot.inst.PlayOneShotSound(Resources.Load<AudioClip>("Sound/hightscore"));
@@ -579,26 +579,26 @@ public class Manager : MonoBehaviour
                 _row = 9;
                 _column = 9;
                 _totalMineNum = 10;
-                LeftMinerNum = 10;
+                LeftMineNum = 10;
                 break;
             case GameType.Middle:
                 _row = 16;
                 _column = 16;
                 _totalMineNum = 40;
-                LeftMinerNum = 40;
+                LeftMineNum = 40;
 
                 break;
             case GameType.Hard:
                 _row = 30;
                 _column = 30;
                 _totalMineNum = 168;
-                LeftMinerNum = 168;
+                LeftMineNum = 168;
                 break;
             case GameType.NightMare:
                 _row = 59;
                 _column = 59;
                 _totalMineNum = 721;
-                LeftMinerNum = 721;
+                LeftMineNum = 721;
                 break;
         }
     }
@@ -657,57 +657,57 @@ public class Manager : MonoBehaviour
     /// 递归遍历四周的ELEMENT,计算显示数字
     /// </summary>
     /// <param name="row"></param>
-    /// <param name="collum"></param>
+    /// <param name="column"></param>
     /// <param name="visitFlag"></param>
-    public void FloodFillUncover(int row, int collum, int visitFlag, bool skipDisplayed = true)
+    public void FloodFillUncover(int row, int column, int visitFlag, bool skipDisplayed = true)
     {
-        if (IsLegalPos(row, collum))
+        if (IsLegalPos(row, column))
         {
-            if (skipDisplayed && Elements[row, collum].IsDisplayed)
+            if (skipDisplayed && Elements[row, column].IsDisplayed)
             {
                 return;
             }
 
-            if (Elements[row, collum].VisitFlag == visitFlag)
+            if (Elements[row, column].VisitFlag == visitFlag)
             {
                 return;
             }
-            if (Elements[row, collum].IsMine)
-            {
-                return;
-            }
-
-            Elements[row, collum].VisitFlag = visitFlag;
-
-            Elements[row, collum].ShowNum();
-            if (Elements[row, collum].ContactMines > 0)
+            if (Elements[row, column].IsMine)
             {
                 return;
             }
 
+            Elements[row, column].VisitFlag = visitFlag;
 
-            FloodFillUncover(row - 1, collum + 1, visitFlag);
-            FloodFillUncover(row, collum + 1, visitFlag);
-            FloodFillUncover(row + 1, collum + 1, visitFlag);
+            Elements[row, column].ShowNum();
+            if (Elements[row, column].ContactMines > 0)
+            {
+                return;
+            }
 
-            FloodFillUncover(row - 1, collum, visitFlag);
-            FloodFillUncover(row + 1, collum, visitFlag);
 
-            FloodFillUncover(row - 1, collum - 1, visitFlag);
-            FloodFillUncover(row, collum - 1, visitFlag);
-            FloodFillUncover(row + 1, collum - 1, visitFlag);
+            FloodFillUncover(row - 1, column + 1, visitFlag);
+            FloodFillUncover(row, column + 1, visitFlag);
+            FloodFillUncover(row + 1, column + 1, visitFlag);
+
+            FloodFillUncover(row - 1, column, visitFlag);
+            FloodFillUncover(row + 1, column, visitFlag);
+
+            FloodFillUncover(row - 1, column - 1, visitFlag);
+            FloodFillUncover(row, column - 1, visitFlag);
+            FloodFillUncover(row + 1, column - 1, visitFlag);
         }
 
     }
 
-    bool DisplayMine(int row, int collum)
+    bool DisplayMine(int row, int column)
     {
         _mineCheckFlag++;
-        bool isDisplayed = MineIsDisplaye(row, collum,_mineCheckFlag);
+        bool isDisplayed = MineIsDisplayed(row, column,_mineCheckFlag);
         if (isDisplayed)
         {
-            LeftMinerNum--;
-            Elements[row, collum].ShowMine(MineState.SafeWithFlag);
+            LeftMineNum--;
+            Elements[row, column].ShowMine(MineState.SafeWithFlag);
         }
 
         return isDisplayed;
@@ -716,14 +716,14 @@ public class Manager : MonoBehaviour
     /// <summary>
     /// 判断当前地雷指定的元素是否都已打开
     /// </summary>
-    bool MineIsDisplaye(int row, int collum,int mineCheckFlag)
+    bool MineIsDisplayed(int row, int column,int mineCheckFlag)
     {
-        Elements[row, collum].MineCheckFlag = mineCheckFlag;
+        Elements[row, column].MineCheckFlag = mineCheckFlag;
 
         bool displayed = true;
         //checkleft top
         var currentR = row - 1;
-        var currentC = collum-1;
+        var currentC = column-1;
         displayed = CheckMineNeighbour(currentR, currentC, mineCheckFlag);
         if (!displayed)
         {
@@ -732,7 +732,7 @@ public class Manager : MonoBehaviour
 
         // checktop
         currentR = row - 1;
-        currentC = collum ;
+        currentC = column ;
         displayed = CheckMineNeighbour(currentR, currentC, mineCheckFlag);
         if (!displayed)
         {
@@ -741,7 +741,7 @@ public class Manager : MonoBehaviour
 
         // check rt
         currentR = row - 1;
-        currentC = collum + 1;
+        currentC = column + 1;
         displayed = CheckMineNeighbour(currentR, currentC, mineCheckFlag);
         if (!displayed)
         {
@@ -750,7 +750,7 @@ public class Manager : MonoBehaviour
 
         // checkleft
         currentR = row;
-        currentC = collum - 1;
+        currentC = column - 1;
         displayed = CheckMineNeighbour(currentR, currentC, mineCheckFlag);
         if (!displayed)
         {
@@ -759,7 +759,7 @@ public class Manager : MonoBehaviour
 
         // checkright
         currentR = row;
-        currentC = collum + 1;
+        currentC = column + 1;
         displayed = CheckMineNeighbour(currentR, currentC, mineCheckFlag);
         if (!displayed)
         {
@@ -768,7 +768,7 @@ public class Manager : MonoBehaviour
 
         //check lb
         currentR = row + 1;
-        currentC = collum - 1;
+        currentC = column - 1;
         displayed = CheckMineNeighbour(currentR, currentC, mineCheckFlag);
         if (!displayed)
         {
@@ -778,7 +778,7 @@ public class Manager : MonoBehaviour
 
         // checkbotton
         currentR = row + 1;
-        currentC = collum;
+        currentC = column;
         displayed = CheckMineNeighbour(currentR, currentC, mineCheckFlag);
         if (!displayed)
         {
@@ -787,7 +787,7 @@ public class Manager : MonoBehaviour
 
         // check rb
         currentR = row + 1;
-        currentC = collum + 1;
+        currentC = column + 1;
         displayed = CheckMineNeighbour(currentR, currentC, mineCheckFlag);
         if (!displayed)
         {
@@ -816,7 +816,7 @@ public class Manager : MonoBehaviour
                 }
                 if (!Elements[currentR, currentC].IsDisplayed)
                 {
-                    displayed = MineIsDisplaye(currentR, currentC, mineCheckFlag);
+                    displayed = MineIsDisplayed(currentR, currentC, mineCheckFlag);
                 }
             }
 

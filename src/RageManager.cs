@@ -5,10 +5,10 @@ using System.Collections.Generic;
 using DG.Tweening;
 
 public class RageManager : MonoBehaviour {
-    int _collum = 9;
+    int _column = 9;
     int _row = 102;
-    int _elemntSize = 110;
-    Element[,] _elemnts;
+    int _elementSize = 110;
+    Element[,] _elements;
     GComponent _currentContainer;
     GComponent _container1;
     GComponent _container2;
@@ -165,23 +165,23 @@ public class RageManager : MonoBehaviour {
         if (!PlayerPrefs.HasKey(_rageTipKey)) {
             _txtTip.text = GameStart.Instance._languagePost == "_zh"?"向下滑动可以增加降落速度直到手指离开": "Swipe down increase falling speed until fingers leave the screen";
         }
-        _swipGesture = new SwipeGesture(map);
-        _swipGesture.onMove.Add(OnMove);
-        _swipGesture.onEnd.Add(OnEnd);
+        _swipeGesture = new SwipeGesture(map);
+        _swipeGesture.onMove.Add(OnMove);
+        _swipeGesture.onEnd.Add(OnEnd);
 
         GObject deathBar = UI.GetChild("deathBar");
-        _deathPos = UI.TransformPoint(deathBar.xy,map).y + _elemntSize / 2;
+        _deathPos = UI.TransformPoint(deathBar.xy,map).y + _elementSize / 2;
 
 
         _container2 = UIPackage.CreateObject("Main", "container2").asCom;
-        _container2.SetSize(_collum * _elemntSize, _row * _elemntSize);
-        _container2.xy = new Vector2(0, -_container2.height + _elemntSize);
+        _container2.SetSize(_column * _elementSize, _row * _elementSize);
+        _container2.xy = new Vector2(0, -_container2.height + _elementSize);
         _container1ForFallRows = _row;
         _container2ForFallRows = _row;
         map.AddChild(_container2);
 
         _container1 = UIPackage.CreateObject("Main", "container2").asCom;
-        _container1.SetSize(_collum * _elemntSize, _row * _elemntSize);
+        _container1.SetSize(_column * _elementSize, _row * _elementSize);
         _container1.xy = new Vector2(0, _container2.y - _container1.height);
         map.AddChild(_container1);
 
@@ -194,17 +194,17 @@ public class RageManager : MonoBehaviour {
         UI.GetChild("btnPause").onClick.Add(BtnPauseClick);
     }
 
-    private float _moveyDelta;
-    private SwipeGesture _swipGesture;
+    private float _moveYDelta;
+    private SwipeGesture _swipeGesture;
     private int _page;
     private GObject _txtTip;
     private string _rageTipKey = "ragetip";
     void OnMove(EventContext context)
     {
-        _moveyDelta += _swipGesture.delta.y;
-        if (_moveyDelta > 30) {
+        _moveYDelta += _swipeGesture.delta.y;
+        if (_moveYDelta > 30) {
             _fallSpeed = _fallSpeed + _fallSpeedStart * 0.8f;
-            _moveyDelta = 0;
+            _moveYDelta = 0;
         }
     }
 
@@ -216,15 +216,15 @@ public class RageManager : MonoBehaviour {
         if (!PlayerPrefs.HasKey(_rageTipKey)) {
             PlayerPrefs.SetString(_rageTipKey,"ok");
         }
-        _moveyDelta = 0;
+        _moveYDelta = 0;
         ResetSpeed();
     }
 
     void OnDestroy()
     {
-        _swipGesture.onMove.Clear();
-        _swipGesture.onEnd.Clear();
-        _swipGesture.Dispose();
+        _swipeGesture.onMove.Clear();
+        _swipeGesture.onEnd.Clear();
+        _swipeGesture.Dispose();
     }
 
     void BtnPauseClick(EventContext context)
@@ -232,7 +232,7 @@ public class RageManager : MonoBehaviour {
         if (_playState != PlayState.Playing) {
             return;
         }
-        Admanager.Instance.HideBannerAD(1);
+        Admanager.Instance.HideBannerAd(1);
         Admanager.Instance.ShowBannerAd(2);
         _playState = PlayState.Pause;
         ShowPauseWindow();
@@ -247,11 +247,11 @@ public class RageManager : MonoBehaviour {
         GComponent pauseWindow = UIPackage.CreateObject("Main", "暂停窗口").asCom;
         pauseWindow.name = "Pause";
         Tools.SetComponentFullScreen(pauseWindow);
-        GObject btnHomw = pauseWindow.GetChild("btnHome");
+        GObject btnHome = pauseWindow.GetChild("btnHome");
         GObject btnGo = pauseWindow.GetChild("btnGo");
-        btnHomw.onClick.Add(() =>
+        btnHome.onClick.Add(() =>
         {
-            Admanager.Instance.HideBannerAD(2);            
+            Admanager.Instance.HideBannerAd(2);            
             GRoot.inst.RemoveChildren(0, GRoot.inst.numChildren - 1, true);
             GameStart.Instance.ShowHome();
         });
@@ -259,7 +259,7 @@ public class RageManager : MonoBehaviour {
         {
             pauseWindow.Dispose();
             _playState = PlayState.Playing;
-            Admanager.Instance.HideBannerAD(2);            
+            Admanager.Instance.HideBannerAd(2);            
             Admanager.Instance.ShowBannerAd(1);
         });
 
@@ -296,7 +296,7 @@ public class RageManager : MonoBehaviour {
                 _container2.y += _fallSpeed;
 
                 yield return new WaitForSeconds(0.1f);
-                if (_container1.y + _elemntSize * _container1ForFallRows > _deathPos)
+                if (_container1.y + _elementSize * _container1ForFallRows > _deathPos)
                 {
                     _container1ForFallRows--;
                     if (_container1ForFallRows >= 0)
@@ -311,7 +311,7 @@ public class RageManager : MonoBehaviour {
                         SetMines(_container1);
                     }
                 }
-                if (_container2.y + _elemntSize * _container2ForFallRows > _deathPos)
+                if (_container2.y + _elementSize * _container2ForFallRows > _deathPos)
                 {
                     _container2ForFallRows--;
                     if (_container2ForFallRows >= 0)
@@ -352,9 +352,9 @@ public class RageManager : MonoBehaviour {
         }
         for (int i = 0 + tempAdd; i < _row + tempAdd; i++)
         {
-            for (int j = 0; j < _collum; j++)
+            for (int j = 0; j < _column; j++)
             {
-                _elemnts[i, j].Reset();
+                _elements[i, j].Reset();
             }
         }
     }
@@ -366,9 +366,9 @@ public class RageManager : MonoBehaviour {
             tempAdd = _row;
         }
         bool lost = false;
-        for (int i = 0; i < _collum; i++)
+        for (int i = 0; i < _column; i++)
         {
-            var element = _elemnts[row + tempAdd, i];
+            var element = _elements[row + tempAdd, i];
             if (element.IsMine)
             {
                 if (!element.IsDisplayed)
@@ -391,38 +391,38 @@ public class RageManager : MonoBehaviour {
     }
     void InitElements()
     {
-        _elemnts = new Element[_row * 2, _collum];
+        _elements = new Element[_row * 2, _column];
         for (int i = 0; i < _row; i++)
         {
-            for (int j = 0; j < _collum; j++)
+            for (int j = 0; j < _column; j++)
             {
                 var element = new Element();
                 element.Row = i;
-                element.Collum = j;
+                element.Column = j;
                 element.UI = UIPackage.CreateObject("Main", "格子").asCom;
                 element.UI.data = element;
                 element.UI.onClick.Add(OnElementClick);
-                _elemnts[i, j] = element;
+                _elements[i, j] = element;
 
 
-                element.UI.xy = new Vector2(j * _elemntSize, i * _elemntSize);
+                element.UI.xy = new Vector2(j * _elementSize, i * _elementSize);
 
                 _container1.AddChild(element.UI);
             }
         }
         for (int i = 0; i < _row; i++)
         {
-            for (int j = 0; j < _collum; j++)
+            for (int j = 0; j < _column; j++)
             {
                 var element = new Element();
                 element.UI = UIPackage.CreateObject("Main", "格子").asCom;
                 element.UI.data = element;
                 element.UI.onClick.Add(OnElementClick);
                 element.Row = i + _row;
-                element.Collum = j;
-                _elemnts[i + _row, j] = element;
+                element.Column = j;
+                _elements[i + _row, j] = element;
 
-                element.UI.xy = new Vector2(j * _elemntSize, i * _elemntSize);
+                element.UI.xy = new Vector2(j * _elementSize, i * _elementSize);
 
                 _container2.AddChild(element.UI);
             }
@@ -445,33 +445,33 @@ public class RageManager : MonoBehaviour {
         for (int i = 0; i < num; i++)
         {
             int row = UnityEngine.Random.Range(startR, endR);
-            int col = UnityEngine.Random.Range(0, _collum);
-            if (_elemnts[row, col].IsMine)
+            int col = UnityEngine.Random.Range(0, _column);
+            if (_elements[row, col].IsMine)
             {
                 i--;
                 continue;
             }
-            _elemnts[row, col].IsMine = true;
+            _elements[row, col].IsMine = true;
 
-            _liveMines.Add(_elemnts[row, col]);
+            _liveMines.Add(_elements[row, col]);
         }
 
         for (int i = 0 + tempAdd; i < _row + tempAdd; i++)
         {
-            for (int j = 0; j < _collum; j++)
+            for (int j = 0; j < _column; j++)
             {
-                if (_elemnts[i, j].IsMine)
+                if (_elements[i, j].IsMine)
                 {
                     continue;
                 }
-                _elemnts[i, j].ContactMines = GetNeighbourMineCount(i, j);
+                _elements[i, j].ContactMines = GetNeighbourMineCount(i, j);
             }
         }
         if (_page >= 3) {
             if (tempAdd == 0) {
                 bool showFlag =  false;
-                for (int j = 0; j < _collum; j++) {
-                    if (_elemnts[_row , j].IsDisplayed) {
+                for (int j = 0; j < _column; j++) {
+                    if (_elements[_row , j].IsDisplayed) {
                         _visitFlag++;
                         FloodFillUncover(_row - 1, j, _visitFlag, false);
                         showFlag = true;
@@ -484,9 +484,9 @@ public class RageManager : MonoBehaviour {
             }
             else {
                 bool showFlag =  false;                                        
-                for (int j = 0; j < _collum; j++)
+                for (int j = 0; j < _column; j++)
                 {
-                    if (_elemnts[0, j].IsDisplayed)
+                    if (_elements[0, j].IsDisplayed)
                     {
                         _visitFlag++;
                         FloodFillUncover(2*_row - 1, j, _visitFlag, false);
@@ -526,9 +526,9 @@ public class RageManager : MonoBehaviour {
     public bool IsMineAt(int row, int column)
     {
 
-        if (row >= 0 && column >= 0 && row < 2 * _row && column < _collum)
+        if (row >= 0 && column >= 0 && row < 2 * _row && column < _column)
         {
-            return _elemnts[row, column].IsMine;
+            return _elements[row, column].IsMine;
         }
         return false;
     }
@@ -564,7 +564,7 @@ public class RageManager : MonoBehaviour {
         }
         element.ShowNum();
         _visitFlag++;
-        FloodFillUncover(element.Row, element.Collum, _visitFlag, false);
+        FloodFillUncover(element.Row, element.Column, _visitFlag, false);
         if (ShowFlag())
         {
             GameStart.Instance.PlayFlagSound();
@@ -575,7 +575,7 @@ public class RageManager : MonoBehaviour {
         bool isShowed = false;
         for (int i = _liveMines.Count - 1; i >= 0; i--)
         {
-            if (DisplayMine(_liveMines[i].Row, _liveMines[i].Collum))
+            if (DisplayMine(_liveMines[i].Row, _liveMines[i].Column))
             {
                 _liveMines.RemoveAt(i);
                 isShowed = true;
@@ -584,33 +584,33 @@ public class RageManager : MonoBehaviour {
         return isShowed;
     }
 
-    bool IsLegalPos(int row, int collum)
+    bool IsLegalPos(int row, int column)
     {
-        if (row >= 0 && collum >= 0 && row < 2 * _row && collum < _collum)
+        if (row >= 0 && column >= 0 && row < 2 * _row && column < _column)
             return true;
         return false;
     }
 
-    public void FloodFillUncover(int row, int collum, int visitFlag, bool skipDisplayed = true)
+    public void FloodFillUncover(int row, int column, int visitFlag, bool skipDisplayed = true)
     {
-        if (IsLegalPos(row, collum))
+        if (IsLegalPos(row, column))
         {
-            if (skipDisplayed && _elemnts[row, collum].IsDisplayed)
+            if (skipDisplayed && _elements[row, column].IsDisplayed)
             {
                 return;
             }
-            if (_elemnts[row, collum].VisitFlag == visitFlag)
+            if (_elements[row, column].VisitFlag == visitFlag)
             {
                 return;
             }
-            if (_elemnts[row, collum].IsMine)
+            if (_elements[row, column].IsMine)
             {
                 return;
             }
 
-            _elemnts[row, collum].VisitFlag = visitFlag;
-            _elemnts[row, collum].ShowNum();
-            if (_elemnts[row, collum].ContactMines > 0)
+            _elements[row, column].VisitFlag = visitFlag;
+            _elements[row, column].ShowNum();
+            if (_elements[row, column].ContactMines > 0)
             {
                 return;
             }
@@ -623,13 +623,13 @@ public class RageManager : MonoBehaviour {
             else if (tempRow == -1 && _container2.y < _container1.y) {
                 tempRow = 2 * _row - 1;
             }
-            FloodFillUncover(tempRow, collum + 1, visitFlag);
-            FloodFillUncover(tempRow, collum, visitFlag);
-            FloodFillUncover(tempRow, collum - 1, visitFlag);
+            FloodFillUncover(tempRow, column + 1, visitFlag);
+            FloodFillUncover(tempRow, column, visitFlag);
+            FloodFillUncover(tempRow, column - 1, visitFlag);
 
             tempRow = row;
-            FloodFillUncover(tempRow, collum + 1, visitFlag);
-            FloodFillUncover(tempRow, collum - 1, visitFlag);
+            FloodFillUncover(tempRow, column + 1, visitFlag);
+            FloodFillUncover(tempRow, column - 1, visitFlag);
 
             tempRow = row + 1;
             if (tempRow == _row && _container2.y < _container1.y)
@@ -639,9 +639,9 @@ public class RageManager : MonoBehaviour {
             if (tempRow == 2 * _row && _container2.y < _container1.y) {
                 tempRow = 0;
             }
-            FloodFillUncover(tempRow, collum + 1, visitFlag);
-            FloodFillUncover(tempRow, collum, visitFlag);
-            FloodFillUncover(tempRow, collum - 1, visitFlag);           
+            FloodFillUncover(tempRow, column + 1, visitFlag);
+            FloodFillUncover(tempRow, column, visitFlag);
+            FloodFillUncover(tempRow, column - 1, visitFlag);           
 
         }
     }
@@ -650,47 +650,47 @@ public class RageManager : MonoBehaviour {
     /// 尝试揭开雷的面纱
     /// </summary>
     /// <param name="row"></param>
-    /// <param name="collum"></param>
-    private bool DisplayMine(int row, int collum)
+    /// <param name="column"></param>
+    private bool DisplayMine(int row, int column)
     {
         _mineCheckFlag ++;
-        bool isSafe = MineIsDisplaye(row, collum,_mineCheckFlag);
+        bool isSafe = MineIsDisplayed(row, column,_mineCheckFlag);
         if (isSafe) {
-            _elemnts[row, collum].ShowMine(MineState.SafeWithFlag);
+            _elements[row, column].ShowMine(MineState.SafeWithFlag);
         }
         return isSafe;
     }
-    bool MineIsDisplaye(int row, int collum,int mineCheckFlag)
+    bool MineIsDisplayed(int row, int column,int mineCheckFlag)
     {
-        _elemnts[row, collum].MineCheckFlag = mineCheckFlag;
+        _elements[row, column].MineCheckFlag = mineCheckFlag;
         bool isOk = true;
         int tempRow;
-        int tempCollum;
+        int tempColumn;
         tempRow = row - 1;
-        tempCollum = collum - 1;
-        isOk = CheckMineNeighbour(tempRow, tempCollum, mineCheckFlag);
+        tempColumn = column - 1;
+        isOk = CheckMineNeighbour(tempRow, tempColumn, mineCheckFlag);
         if (!isOk) {
             return false;
         }
         tempRow = row - 1;
-        tempCollum = collum - 0;
-        isOk = CheckMineNeighbour(tempRow, tempCollum, mineCheckFlag);
+        tempColumn = column - 0;
+        isOk = CheckMineNeighbour(tempRow, tempColumn, mineCheckFlag);
         if (!isOk)
         {
             return false;
         }
 
         tempRow = row - 1;
-        tempCollum = collum + 1;
-        isOk = CheckMineNeighbour(tempRow, tempCollum, mineCheckFlag);
+        tempColumn = column + 1;
+        isOk = CheckMineNeighbour(tempRow, tempColumn, mineCheckFlag);
         if (!isOk)
         {
             return false;
         }
 
         tempRow = row - 0;
-        tempCollum = collum - 1;
-        isOk = CheckMineNeighbour(tempRow, tempCollum, mineCheckFlag);
+        tempColumn = column - 1;
+        isOk = CheckMineNeighbour(tempRow, tempColumn, mineCheckFlag);
         if (!isOk)
         {
             return false;
@@ -698,24 +698,24 @@ public class RageManager : MonoBehaviour {
 
 
         tempRow = row - 0 ;
-        tempCollum = collum + 1;
-        isOk = CheckMineNeighbour(tempRow, tempCollum, mineCheckFlag);
+        tempColumn = column + 1;
+        isOk = CheckMineNeighbour(tempRow, tempColumn, mineCheckFlag);
         if (!isOk)
         {
             return false;
         }
 
         tempRow = row + 1;
-        tempCollum = collum - 1;
-        isOk = CheckMineNeighbour(tempRow, tempCollum, mineCheckFlag);
+        tempColumn = column - 1;
+        isOk = CheckMineNeighbour(tempRow, tempColumn, mineCheckFlag);
         if (!isOk)
         {
             return false;
         }
 
         tempRow = row + 1;
-        tempCollum = collum - 0;
-        isOk = CheckMineNeighbour(tempRow, tempCollum, mineCheckFlag);
+        tempColumn = column - 0;
+        isOk = CheckMineNeighbour(tempRow, tempColumn, mineCheckFlag);
         if (!isOk)
         {
             return false;
@@ -723,8 +723,8 @@ public class RageManager : MonoBehaviour {
 
 
         tempRow = row + 1;
-        tempCollum = collum + 1;
-        isOk = CheckMineNeighbour(tempRow, tempCollum, mineCheckFlag);
+        tempColumn = column + 1;
+        isOk = CheckMineNeighbour(tempRow, tempColumn, mineCheckFlag);
         if (!isOk)
         {
             return false;
@@ -737,21 +737,21 @@ public class RageManager : MonoBehaviour {
         bool isOk = true;
         if (IsLegalPos(currentR, currentC))
         {
-            if (_elemnts[currentR, currentC].MineCheckFlag == mineCheckFlag)
+            if (_elements[currentR, currentC].MineCheckFlag == mineCheckFlag)
             {
                 return true;
             }
-            _elemnts[currentR, currentC].MineCheckFlag = mineCheckFlag;
-            if (!_elemnts[currentR, currentC].IsMine)
+            _elements[currentR, currentC].MineCheckFlag = mineCheckFlag;
+            if (!_elements[currentR, currentC].IsMine)
             {
-                if (!_elemnts[currentR, currentC].IsDisplayed)
+                if (!_elements[currentR, currentC].IsDisplayed)
                 {
                     return false;
                 }
             }
-            if (!_elemnts[currentR, currentC].IsDisplayed)
+            if (!_elements[currentR, currentC].IsDisplayed)
             {
-                isOk = MineIsDisplaye(currentR, currentC, mineCheckFlag);
+                isOk = MineIsDisplayed(currentR, currentC, mineCheckFlag);
             }
 
         }
@@ -778,13 +778,13 @@ public class RageManager : MonoBehaviour {
                 }
                 else
                 {
-                    GComponent noAdWindo = UIPackage.CreateObject("Main", "无法加载广告窗口").asCom;
-                    Tools.SetComponentFullScreen(noAdWindo);
+                    GComponent noAdWindow = UIPackage.CreateObject("Main", "无法加载广告窗口").asCom;
+                    Tools.SetComponentFullScreen(noAdWindow);
                     adWindow.Dispose();
-                    GRoot.inst.AddChild(noAdWindo);
-                    noAdWindo.GetChild("btnOk").onClick.Add(() =>
+                    GRoot.inst.AddChild(noAdWindow);
+                    noAdWindow.GetChild("btnOk").onClick.Add(() =>
                     {
-                        noAdWindo.Dispose();
+                        noAdWindow.Dispose();
                         ShowLostWindows();
 
                     });

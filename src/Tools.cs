@@ -30,7 +30,7 @@ public static class Tools
     /// <summary>
     /// Hours are not capped. 3725 gives "01:02:05" and 360000 gives "100:00:00".
     /// </summary>
-    public static string FormartSeconds(int seconds)
+    public static string FormatSeconds(int seconds)
     {
         if (seconds < 0)
         {
@@ -56,7 +56,7 @@ public static class Tools
     /// </summary>
     /// <returns>The percent seconds.</returns>
     /// <param name="percentSeconds">Percent seconds.</param>
-    public static string FormartPercentSeconds(int percentSeconds)
+    public static string FormatPercentSeconds(int percentSeconds)
     {
         // The input is in hundredths of a second. 372550 has 50 hundredths and 3725 seconds,
         // giving "01:02:05.50".
@@ -157,8 +157,8 @@ public static class Tools
     public static void CreateFinger(GObject target, bool needAnyWhereClick = true)
     {
         GObject finger = UIPackage.CreateObject("主界面", "fingerslide");
-        Vector2 toglobalpos = target.TransformPoint(Vector2.zero, GRoot.inst);
-        finger.xy = toglobalpos + (target.size / 2 - finger.size / 2);
+        Vector2 toGlobalPos = target.TransformPoint(Vector2.zero, GRoot.inst);
+        finger.xy = toGlobalPos + (target.size / 2 - finger.size / 2);
         GRoot.inst.AddChild(finger);
         //点击，然后就删除了手指
         finger.touchable = false;

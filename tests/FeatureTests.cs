@@ -122,7 +122,7 @@ public class FeatureTests : GameTest
         Assert.True(cells.Count(c => Of(c).IsDisplayed) > 1);
         Program.Wait(2.1f);
         Assert.Equal("00:00:02", Find("timeUsed").text);
-        int flagged = cells.Count(c => Url(c) == Element.SaftWithFlagURL);
+        int flagged = cells.Count(c => Url(c) == Element.SafeWithFlagURL);
         Assert.Equal((10 - flagged).ToString(), Find("mineLeft").text);
     }
 

@@ -72,7 +72,7 @@ public class RuleTests : GameTest
                     foreach (int k in Around(todo.Pop(), 9))
                         if (Of(cells[k]).IsMine && group.Add(k)) todo.Push(k);
                 bool open = group.SelectMany(k => Around(k, 9)).All(k => Of(cells[k]).IsMine || Of(cells[k]).IsDisplayed);
-                Assert.Equal(open, Url(cells[m]) == Element.SaftWithFlagURL);
+                Assert.Equal(open, Url(cells[m]) == Element.SafeWithFlagURL);
                 if (open) flagged++;
             }
             Assert.Equal((10 - flagged).ToString(), Find("mineLeft").text);
@@ -199,7 +199,7 @@ public class RuleTests : GameTest
         Assert.Equal(Element.GroundURL, Url(element.UI));
 
         element.ShowMine(MineState.SafeWithFlag);
-        Assert.Equal(Element.SaftWithFlagURL, Url(element.UI));
+        Assert.Equal(Element.SafeWithFlagURL, Url(element.UI));
         element.ShowMine(MineState.Displayed);
         Assert.Equal(Element.DisplayedMineURL, Url(element.UI));
         element.ShowCover();

@@ -10,21 +10,21 @@ public class ToolsTests
     }
 
     [Fact]
-    public void FormartSecondsPadsAndLetsHoursPass99()
+    public void FormatSecondsPadsAndLetsHoursPass99()
     {
-        Assert.Equal("00:00:00", Tools.FormartSeconds(-1));
-        Assert.Equal("00:00:00", Tools.FormartSeconds(0));
-        Assert.Equal("01:02:05", Tools.FormartSeconds(3725));
-        Assert.Equal("100:00:00", Tools.FormartSeconds(360000));
+        Assert.Equal("00:00:00", Tools.FormatSeconds(-1));
+        Assert.Equal("00:00:00", Tools.FormatSeconds(0));
+        Assert.Equal("01:02:05", Tools.FormatSeconds(3725));
+        Assert.Equal("100:00:00", Tools.FormatSeconds(360000));
     }
 
     [Fact]
-    public void FormartPercentSecondsKeepsTheHundredths()
+    public void FormatPercentSecondsKeepsTheHundredths()
     {
-        Assert.Equal("00:00:00.00", Tools.FormartPercentSeconds(-5));
-        Assert.Equal("00:00:00.00", Tools.FormartPercentSeconds(0));
-        Assert.Equal("00:00:00.07", Tools.FormartPercentSeconds(7));
-        Assert.Equal("01:02:05.50", Tools.FormartPercentSeconds(372550));
-        Assert.Equal("100:00:00.99", Tools.FormartPercentSeconds(36000099));
+        Assert.Equal("00:00:00.00", Tools.FormatPercentSeconds(-5));
+        Assert.Equal("00:00:00.00", Tools.FormatPercentSeconds(0));
+        Assert.Equal("00:00:00.07", Tools.FormatPercentSeconds(7));
+        Assert.Equal("01:02:05.50", Tools.FormatPercentSeconds(372550));
+        Assert.Equal("100:00:00.99", Tools.FormatPercentSeconds(36000099));
     }
 }
