@@ -62,7 +62,7 @@ public class Admanager : MonoBehaviour
 
         ad.initAdmob(_bannerID, _interstitialID);
         LoadAd();
-        Instance.ShowBannerAd(1);
+        Instance.ShowBannerAd(ADType.Home);
     }
 
     public bool IsOfficial()
@@ -142,7 +142,7 @@ public class Admanager : MonoBehaviour
 
     public void ShowBannerAd(int id)
     {
-        if (id == 1)
+        if (id == ADType.Home)
         {
             ad.showBannerRelative(AdSize.Banner, AdPosition.BOTTOM_CENTER, 0, "defaultBanner");
         }

@@ -398,7 +398,7 @@ public class GameStart : MonoBehaviour {
 	public void ShowHome(){
 		PlayBackMusic (true);
 		GRoot.inst.AddChild (_window);
-		Admanager.Instance.ShowBannerAd (1);
+		Admanager.Instance.ShowBannerAd (ADType.Home);
 		ShowSpecialLock ();
 		Admanager.Instance.ShowFullScreenAd (null);
 	}

@@ -579,26 +579,26 @@ public class Manager : MonoBehaviour
                 _row = 9;
                 _column = 9;
                 _totalMineNum = 10;
-                LeftMineNum = 10;
+                LeftMineNum = _totalMineNum;
                 break;
             case GameType.Middle:
                 _row = 16;
                 _column = 16;
                 _totalMineNum = 40;
-                LeftMineNum = 40;
+                LeftMineNum = _totalMineNum;
 
                 break;
             case GameType.Hard:
                 _row = 30;
                 _column = 30;
                 _totalMineNum = 168;
-                LeftMineNum = 168;
+                LeftMineNum = _totalMineNum;
                 break;
             case GameType.NightMare:
                 _row = 59;
                 _column = 59;
                 _totalMineNum = 721;
-                LeftMineNum = 721;
+                LeftMineNum = _totalMineNum;
                 break;
         }
     }

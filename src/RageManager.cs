@@ -232,8 +232,8 @@ public class RageManager : MonoBehaviour {
         if (_playState != PlayState.Playing) {
             return;
         }
-        Admanager.Instance.HideBannerAd(1);
-        Admanager.Instance.ShowBannerAd(2);
+        Admanager.Instance.HideBannerAd(ADType.Home);
+        Admanager.Instance.ShowBannerAd(ADType.Game);
         _playState = PlayState.Pause;
         ShowPauseWindow();
     }
@@ -251,7 +251,7 @@ public class RageManager : MonoBehaviour {
         GObject btnGo = pauseWindow.GetChild("btnGo");
         btnHome.onClick.Add(() =>
         {
-            Admanager.Instance.HideBannerAd(2);            
+            Admanager.Instance.HideBannerAd(ADType.Game);            
             GRoot.inst.RemoveChildren(0, GRoot.inst.numChildren - 1, true);
             GameStart.Instance.ShowHome();
         });
@@ -259,8 +259,8 @@ public class RageManager : MonoBehaviour {
         {
             pauseWindow.Dispose();
             _playState = PlayState.Playing;
-            Admanager.Instance.HideBannerAd(2);            
-            Admanager.Instance.ShowBannerAd(1);
+            Admanager.Instance.HideBannerAd(ADType.Game);            
+            Admanager.Instance.ShowBannerAd(ADType.Home);
         });
 
         GRoot.inst.AddChild(pauseWindow);
