@@ -15,7 +15,6 @@ public class GameStart : MonoBehaviour {
 	AudioSource _audioSource;
 	public string _languagePost;
 	bool _soundEnabled;
-	static System.Action<bool> dv;
 	public Dictionary<string, Player> RankOfPlayers = new Dictionary<string, Player>();
 
 	IEnumerator Start () {

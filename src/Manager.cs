@@ -369,9 +369,9 @@ public class Manager : MonoBehaviour
 
         UIPackage.CreateObjectAsync("Main", "格子", (result) =>
         {
-            Elements[i, j].UI = (result.asCom);
+            Elements[i, j].UI = result.asCom;
             Elements[i, j].UI.data = Elements[i, j];
-            Elements[i, j].UI.onClick.Add((OnElementClick));
+            Elements[i, j].UI.onClick.Add(OnElementClick);
             _totalNum--;
         });
 
@@ -466,18 +466,18 @@ public class Manager : MonoBehaviour
                     Tools.SetComponentFullScreen(noAdWindow);
                     adWindow.Dispose();
                     GRoot.inst.AddChild(noAdWindow);
-                    noAdWindow.GetChild("btnOk").onClick.Add((() =>
+                    noAdWindow.GetChild("btnOk").onClick.Add(() =>
                    {
                        noAdWindow.Dispose();
                        ShowLostWindows();
-                   }));
+                   });
                 }
             };
-            adWindow.GetChild("btnClose").onClick.Add((() =>
+            adWindow.GetChild("btnClose").onClick.Add(() =>
             {
                 ShowLostWindows();
                 adWindow.Dispose();
-            }));
+            });
 
             adWindow.GetChild("btnAd").onClick.Add(() =>
             {
@@ -556,7 +556,7 @@ public class Manager : MonoBehaviour
         Player player = GameStart.Instance.RankOfPlayers[GameStart.RecordPrefix + this.GameType];
         winWindow.GetChild("n4").text = Tools.FormatPercentSeconds((int)(TimeUsed*100));
         winWindow.GetChild("n5").text = Tools.FormatPercentSeconds(player.Score);
-        if (player.Score == 0|| player.Score> ((int)(TimeUsed * 100)))
+        if (player.Score == 0|| player.Score> (int)(TimeUsed * 100))
         {
             GRoot.inst.PlayOneShotSound(Resources.Load<AudioClip>("Sound/hightscore"));
             winWindow.GetChild("n12").text = winWindow.GetChild("n4").text;

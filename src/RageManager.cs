@@ -340,7 +340,7 @@ public class RageManager : MonoBehaviour {
 
     private void ResetSpeed()
     {
-        _fallSpeed = _fallSpeedStart * (1 + ((float)Score) / _row * 0.1f);
+        _fallSpeed = _fallSpeedStart * (1 + (float)Score / _row * 0.1f);
     }
     private void ResetRowsForContainer(GComponent container)
     {
@@ -535,7 +535,7 @@ public class RageManager : MonoBehaviour {
 
     void OnElementClick(EventContext context)
     {
-        Element element = ((context.sender as GObject).data as Element);
+        Element element = (context.sender as GObject).data as Element;
         if (element == null) {
             return;
         }
