@@ -139,12 +139,12 @@ public class SoundManager
         }
         else
         {
-            GameObject logoMusic = new GameObject("sound");
-            logoMusic.tag = "sound";
-            AudioSource s = logoMusic.AddComponent<AudioSource>();
+            GameObject oneShot = new GameObject("sound");
+            oneShot.tag = "sound";
+            AudioSource s = oneShot.AddComponent<AudioSource>();
             Play(clip, loop, volume, s);
             // Each one-shot gets its own object, which is destroyed after the clip's length.
-            GameObject.Destroy(logoMusic, clip.length);
+            GameObject.Destroy(oneShot, clip.length);
         }
 
     }
